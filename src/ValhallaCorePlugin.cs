@@ -481,6 +481,11 @@ namespace ValhallaServerCore
                     if (peer.IsReady())
                     {
                         reqCount++;
+                        ZDO characterZdo = ZDOMan.instance.GetZDO(peer.m_characterID);
+                        if (characterZdo != null && characterZdo.GetBool("inBed", false))
+                        {
+                            sleepingCount++;
+                        }
                     }
                 }
 

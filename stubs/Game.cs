@@ -151,13 +151,23 @@ public class ZDO
     public long GetLong(string name, long defaultValue) => m_values.TryGetValue(name, out object value) ? (long)value : defaultValue;
 }
 
+public class ZDOMan
+{
+    public static ZDOMan instance = new ZDOMan();
+    internal readonly Dictionary<long, ZDO> m_objectsByID = new Dictionary<long, ZDO>();
+
+    public ZDO GetZDO(long id) => m_objectsByID.TryGetValue(id, out ZDO zdo) ? zdo : null;
+}
+
 public class ZNetView : MonoBehaviour
 {
     private ZDO m_zdo;
 
-    private static long s_lastUid;
-
-    private void Awake() => m_zdo = new ZDO { m_uid = ++s_lastUid };
+    private void Awake()
+    {
+        m_zdo = new ZDO { m_uid = ZDOMan.instance.m_objectsByID.Count + 1 };
+        ZDOMan.instance.m_objectsByID.Add(m_zdo.m_uid, m_zdo);
+    }
 
     public ZDO GetZDO() => m_zdo;
     public bool IsValid() => m_zdo != null;

@@ -242,4 +242,24 @@ public class PluginTests
         Engine.Frame(600f);
         Assert.Equal(kept, UnityEngine.Object.FindObjectsOfType<ItemDrop>());
     }
+
+    [Fact]
+    public void NightIsSkippedWhenHalfTheReadyPlayersAreInBed()
+    {
+        var (_, viking) = World.Server();
+        EnvMan env = new GameObject("EnvMan").AddComponent<EnvMan>();
+        viking.GetComponent<ZNetView>().GetZDO().Set("inBed", true);
+        ZNetPeer joining = new ZNetPeer(new ZSocket("Steam_4")) { m_characterID = World.Spawn<Character>(Vector3.zero).GetComponent<ZNetView>().GetZDO().m_uid };
+        ZNet.instance.GetPeers().Add(joining);
+        Engine.Frame(1f);
+        Assert.Equal(1500.0, env.m_totalSeconds);
+        Host.Join("Steam_3", Vector3.zero);
+        ZDOMan.instance.GetZDO(joining.m_characterID).Set("inBed", true);
+        Engine.Frame(1f);
+        Assert.Equal(1501.0, env.m_totalSeconds);
+        new ZNet(false, false);
+        Host.Join("Steam_5", Vector3.zero).GetComponent<ZNetView>().GetZDO().Set("inBed", true);
+        Engine.Frame(1f);
+        Assert.Equal(1502.0, env.m_totalSeconds);
+    }
 }
