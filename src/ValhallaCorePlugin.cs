@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Text = UnityEngine.UI.Text;
 using HarmonyLib;
@@ -594,6 +595,11 @@ namespace ValhallaServerCore
                         for (int i = 0; i < files.Length; i++)
                         {
                             string content = File.ReadAllText(files[i], System.Text.Encoding.UTF8);
+                            MatchCollection pairs = Regex.Matches(content, @"""((?:[^""\\]|\\.)*)""\s*:\s*""((?:[^""\\]|\\.)*)""");
+                            for (int j = 0; j < pairs.Count; j++)
+                            {
+                                __instance.AddWord(Regex.Unescape(pairs[j].Groups[1].Value), Regex.Unescape(pairs[j].Groups[2].Value));
+                            }
                         }
                     }
                 }

@@ -336,9 +336,15 @@ public class Minimap : MonoBehaviour
 public class Localization
 {
     private string m_language;
+    private readonly Dictionary<string, string> m_words = new Dictionary<string, string>();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetupLanguage(string language) => m_language = language;
+
+    public void AddWord(string key, string text) => m_words[key] = text;
+
+    // The game's text for a $key, or the text itself where there is none.
+    public string Localize(string text) => text.StartsWith("$") && m_words.TryGetValue(text.Substring(1), out string word) ? word : text;
 }
 
 public class Terminal

@@ -262,4 +262,23 @@ public class PluginTests
         Engine.Frame(1f);
         Assert.Equal(1502.0, env.m_totalSeconds);
     }
+
+    [Fact]
+    public void TranslationFilesAddTheirWordsToTheGame()
+    {
+        World.Server();
+        string folder = Path.Combine(BepInEx.Paths.ConfigPath, "ValhallaTranslations");
+        Directory.CreateDirectory(Path.Combine(folder, "hu"));
+        File.WriteAllText(Path.Combine(folder, "raid.json"), "{\"raid_title\": \"Világ boss ostrom\", \"quote\": \"Mondd: \\\"Skål!\\\"\"}");
+        File.WriteAllText(Path.Combine(folder, "hu", "more.json"), "{\n  \"lines\" : \"a\\\\b\\nc \\u00e1\"\n}");
+        Localization localization = new Localization();
+        localization.SetupLanguage("Hungarian");
+        Assert.Equal("Világ boss ostrom", localization.Localize("$raid_title"));
+        Assert.Equal("Mondd: \"Skål!\"", localization.Localize("$quote"));
+        Assert.Equal("a\\b\nc á", localization.Localize("$lines"));
+        Directory.Delete(folder, true);
+        localization = new Localization();
+        localization.SetupLanguage("Hungarian");
+        Assert.Equal("$raid_title", localization.Localize("$raid_title"));
+    }
 }
