@@ -363,22 +363,22 @@ namespace ValhallaServerCore
             public static bool Prefix(Terminal __instance, string text)
             {
                 Player me = Player.m_localPlayer;
+                string cleanText = text != null ? text.Trim().ToLower() : "";
+                if (cleanText == "/unstuck" || cleanText == "unstuck")
+                {
+                    HandleUnstuckCommand(me);
+                    return false;
+                }
+
                 if (me != null && IsAdminPlayer(me))
                 {
                     return true;
                 }
 
-                string cleanText = text != null ? text.Trim().ToLower() : "";
                 if (cleanText.StartsWith("devcommands") || cleanText.StartsWith("god") || cleanText.StartsWith("fly") || cleanText.StartsWith("ghost") || cleanText.StartsWith("spawn") || cleanText.StartsWith("item") || cleanText.StartsWith("raiseskill") || cleanText.StartsWith("tod") || cleanText.StartsWith("env"))
                 {
                     MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "<color=red><b>Nincs admin jogosultságod ehhez a parancshoz!</b></color>", 0, null, false, true);
                     UnityEngine.Debug.LogWarning("[ValhallaCore Security] Csalási kísérlet blokkolva: " + text);
-                    return false;
-                }
-
-                if (cleanText == "/unstuck" || cleanText == "unstuck")
-                {
-                    HandleUnstuckCommand(me);
                     return false;
                 }
 
@@ -442,6 +442,8 @@ namespace ValhallaServerCore
         [HarmonyPatch(typeof(ObjectDB), "Awake")]
         public static class Patch_ObjectDB_Awake
         {
+            private static HashSet<ItemDrop.ItemData.SharedData> _scaledItems = new HashSet<ItemDrop.ItemData.SharedData>();
+
             public static void Postfix(ObjectDB __instance)
             {
                 if (__instance == null || __instance.m_items == null) return;
@@ -454,7 +456,7 @@ namespace ValhallaServerCore
                     if (itemDrop != null && itemDrop.m_itemData != null && itemDrop.m_itemData.m_shared != null)
                     {
                         ItemDrop.ItemData.SharedData shared = itemDrop.m_itemData.m_shared;
-                        if (shared.m_maxStackSize > 1)
+                        if (shared.m_maxStackSize > 1 && _scaledItems.Add(shared))
                         {
                             shared.m_maxStackSize = Mathf.RoundToInt(shared.m_maxStackSize * StackMultiplier);
                             shared.m_weight = shared.m_weight * WeightMultiplier;
@@ -509,6 +511,8 @@ namespace ValhallaServerCore
                 string cleanName = __instance.gameObject.name.Replace("(Clone)", "").Trim();
                 if (IsBossName(cleanName))
                 {
+                    ZNetView netView = __instance.GetComponent<ZNetView>();
+                    if (netView == null || !netView.IsValid() || netView.GetZDO().GetBool("Valhalla_RaidScaled", false)) return;
                     float baseHP = __instance.GetMaxHealth();
                     int playersNearby = GetPlayersNearbyCount(__instance.transform.position, 100f);
 
@@ -518,6 +522,7 @@ namespace ValhallaServerCore
 
                     __instance.SetMaxHealth(finalHP);
                     __instance.SetHealth(finalHP);
+                    netView.GetZDO().Set("Valhalla_RaidScaled", true);
 
                     UnityEngine.Debug.Log($"[ValhallaCore Raid] Boss {cleanName} életereje beállítva: {finalHP} HP ({playersNearby} harcos, {multiplier}x szorzó).");
                 }

@@ -40,18 +40,19 @@ public class MessageHud
     }
 }
 
+// A character's health lives in its ZDO, so it outlasts a zone that unloads and loads the character again.
 public class Character : MonoBehaviour
 {
     public float m_health = 10f;
-    private float m_currentHealth;
+    private ZNetView m_nview;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void Awake() => m_currentHealth = m_health;
+    private void Awake() => m_nview = GetComponent<ZNetView>();
 
-    public float GetMaxHealth() => m_health;
-    public void SetMaxHealth(float health) => m_health = health;
-    public float GetHealth() => m_currentHealth;
-    public void SetHealth(float health) => m_currentHealth = health;
+    public float GetMaxHealth() => m_nview.GetZDO().GetFloat("max_health", m_health);
+    public void SetMaxHealth(float health) => m_nview.GetZDO().Set("max_health", health);
+    public float GetHealth() => m_nview.GetZDO().GetFloat("health", GetMaxHealth());
+    public void SetHealth(float health) => m_nview.GetZDO().Set("health", health);
 }
 
 public class Humanoid : Character
@@ -149,6 +150,7 @@ public class ZDO
     public void Set(string name, object value) => m_values[name] = value;
     public bool GetBool(string name, bool defaultValue) => m_values.TryGetValue(name, out object value) ? (bool)value : defaultValue;
     public long GetLong(string name, long defaultValue) => m_values.TryGetValue(name, out object value) ? (long)value : defaultValue;
+    public float GetFloat(string name, float defaultValue) => m_values.TryGetValue(name, out object value) ? (float)value : defaultValue;
 }
 
 public class ZDOMan
@@ -161,12 +163,15 @@ public class ZDOMan
 
 public class ZNetView : MonoBehaviour
 {
+    // Set where a zone loads an object again: the next ZNetView to wake takes up this ZDO instead of a new one.
+    public static ZDO m_loadZDO;
     private ZDO m_zdo;
 
     private void Awake()
     {
-        m_zdo = new ZDO { m_uid = ZDOMan.instance.m_objectsByID.Count + 1 };
-        ZDOMan.instance.m_objectsByID.Add(m_zdo.m_uid, m_zdo);
+        m_zdo = m_loadZDO ?? new ZDO { m_uid = ZDOMan.instance.m_objectsByID.Count + 1 };
+        m_loadZDO = null;
+        ZDOMan.instance.m_objectsByID[m_zdo.m_uid] = m_zdo;
     }
 
     public ZDO GetZDO() => m_zdo;

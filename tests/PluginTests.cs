@@ -166,17 +166,20 @@ public class PluginTests
     public void StackableItemsStackTwiceAsHighAndWeighLess()
     {
         World.Server();
-        GameObject db = new GameObject("ObjectDB");
-        db.SetActive(false);
-        ObjectDB objectDB = db.AddComponent<ObjectDB>();
         ItemDrop wood = new GameObject("Wood").AddComponent<ItemDrop>();
         wood.m_itemData.m_shared.m_maxStackSize = 25;
         wood.m_itemData.m_shared.m_weight = 2f;
         ItemDrop sword = new GameObject("Sword").AddComponent<ItemDrop>();
-        objectDB.m_items.AddRange(new[] { wood.gameObject, sword.gameObject });
-        db.SetActive(true);
-        Assert.Equal(50, wood.m_itemData.m_shared.m_maxStackSize);
-        Assert.Equal(1.6f, wood.m_itemData.m_shared.m_weight, 5);
+        // A second world load in the same session wakes a new ObjectDB over the same items.
+        for (int load = 0; load < 2; load++)
+        {
+            GameObject db = new GameObject("ObjectDB");
+            db.SetActive(false);
+            db.AddComponent<ObjectDB>().m_items.AddRange(new[] { wood.gameObject, sword.gameObject });
+            db.SetActive(true);
+            Assert.Equal(50, wood.m_itemData.m_shared.m_maxStackSize);
+            Assert.Equal(1.6f, wood.m_itemData.m_shared.m_weight, 5);
+        }
         Assert.Equal(1, sword.m_itemData.m_shared.m_maxStackSize);
         Assert.Equal(1f, sword.m_itemData.m_shared.m_weight);
     }
@@ -190,6 +193,7 @@ public class PluginTests
             GameObject gameObject = new GameObject(name);
             gameObject.SetActive(false);
             gameObject.transform.position = position;
+            gameObject.AddComponent<ZNetView>();
             Character character = gameObject.AddComponent<Character>();
             character.m_health = 500f;
             gameObject.SetActive(true);
@@ -198,6 +202,13 @@ public class PluginTests
         Character boss = Wake("Eikthyr(Clone)", new Vector3(0f, 0f, 60f));
         Assert.Equal(750f, boss.GetMaxHealth());
         Assert.Equal(750f, boss.GetHealth());
+        // The boss's zone unloads and loads again while the boss lives, wounded.
+        boss.SetHealth(600f);
+        UnityEngine.Object.Destroy(boss.gameObject);
+        ZNetView.m_loadZDO = boss.GetComponent<ZNetView>().GetZDO();
+        boss = Wake("Eikthyr(Clone)", new Vector3(0f, 0f, 60f));
+        Assert.Equal(750f, boss.GetMaxHealth());
+        Assert.Equal(600f, boss.GetHealth());
         Assert.Equal(500f, Wake("gd_king(Clone)", new Vector3(500f, 0f, 0f)).GetMaxHealth());
         Assert.Equal(500f, Wake("Greyling(Clone)", Vector3.zero).GetMaxHealth());
     }
