@@ -476,14 +476,14 @@ namespace ValhallaServerCore
                 var peers = ZNet.instance.GetPeers();
                 if (peers.Count == 0) return;
 
-                int reqCount = 0;
+                int readyCount = 0;
                 int sleepingCount = 0;
                 for (int i = 0; i < peers.Count; i++)
                 {
                     ZNetPeer peer = peers[i];
                     if (peer.IsReady())
                     {
-                        reqCount++;
+                        readyCount++;
                         ZDO characterZdo = ZDOMan.instance.GetZDO(peer.m_characterID);
                         if (characterZdo != null && characterZdo.GetBool("inBed", false))
                         {
@@ -492,7 +492,7 @@ namespace ValhallaServerCore
                     }
                 }
 
-                if (reqCount > 0 && ((float)sleepingCount / reqCount) >= SleepPercentageRequired)
+                if (readyCount > 0 && ((float)sleepingCount / readyCount) >= SleepPercentageRequired)
                 {
                     __instance.SkipToMorning();
                 }
