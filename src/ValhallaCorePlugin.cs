@@ -596,7 +596,7 @@ namespace ValhallaServerCore
                     string transDir = Path.Combine(Paths.ConfigPath, "ValhallaTranslations");
                     if (Directory.Exists(transDir))
                     {
-                        string[] files = Directory.GetFiles(transDir, "*.json", System.IO.SearchOption.AllDirectories);
+                        string[] files = Directory.GetFiles(transDir, "*.json", SearchOption.AllDirectories);
                         for (int i = 0; i < files.Length; i++)
                         {
                             string content = File.ReadAllText(files[i], System.Text.Encoding.UTF8);
